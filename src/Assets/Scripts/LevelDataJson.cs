@@ -19,7 +19,6 @@ public class LevelDataJson : MonoBehaviour
 
     private void LoadData()
     {
-        levels.levels = new Level[bufLevels.levels.Length];
         for (int i = 0; i < bufLevels.levels.Length; i++)
         {
             int j = 0;
@@ -62,6 +61,7 @@ public class LevelDataJson : MonoBehaviour
         {
             levelsJson = JsonUtility.FromJson<LevelsJson>(levelDataAsset.text);
             bufLevels.levels = new BufLevel[levelsJson.levels.Length];
+            levels.levels = new Level[levelsJson.levels.Length];
             for (int i = 0; i < bufLevels.levels.Length; i++)
             {
                 bufLevels.levels[i].levelNumber = levelsJson.levels[i].levelNumber;
@@ -93,19 +93,19 @@ public class LevelDataJson : MonoBehaviour
 
                 bufLevels.levels[i].rows = rowSize + 1;
                 bufLevels.levels[i].cols = colSize + 1;
-                StartingState[,] gridStates = new StartingState[levels.levels[i].cols, levels.levels[i].rows];
+                StartingState[,] gridStates = new StartingState[bufLevels.levels[i].cols, bufLevels.levels[i].rows];
 
 
                 int counter = 0;
-                for (int k = 0; k < levels.levels[i].cols; k++)
+                for (int k = 0; k < bufLevels.levels[i].cols; k++)
                 {
-                    for (int L = 0; L < levels.levels[i].rows; L++)
+                    for (int L = 0; L < bufLevels.levels[i].rows; L++)
                     {
                         gridStates[levelsJson.levels[i].grid.startingState[counter].x, levelsJson.levels[i].grid.startingState[counter].y] = levelsJson.levels[i].grid.startingState[counter];
                         counter++;
                     }
                 }
-                StartingState[,] grid = new StartingState[levels.levels[i].rows, levels.levels[i].cols];
+                StartingState[,] grid = new StartingState[bufLevels.levels[i].rows, bufLevels.levels[i].cols];
                 counter = 0;
                 for (int k = 0; k < gridStates.GetLength(0); k++)
                 {

@@ -42,7 +42,7 @@ public class MatchController : MonoBehaviour
         allColsToChange = new int[cols];
     }
 
-    public ToReturn isMatch(GridController.Drag dragData, bool switchStartEnd)
+    public ToReturn isMatch(GridController.Drag dragData, bool switchStartEnd = false)
     {
         ToReturn returnValue;
         returnValue.piecesInMatch = new PieceController[0];

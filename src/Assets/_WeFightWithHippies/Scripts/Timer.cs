@@ -25,7 +25,7 @@ public class Timer : MonoBehaviour
         sd.ReloadShopOrChest();
     }
 
-    public void Reload(bool isShop)
+    public void Reload(bool isShop = false)
     {
         this.isShop = isShop;
         if (sd == null)
