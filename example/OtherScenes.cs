@@ -1,6 +1,5 @@
 public static partial class Scenes
 {
-    public static void LevelScene() { }
     public static void MissionsScene() { }
     public static void ShopScene() { }
 }
