@@ -82,7 +82,7 @@ public static partial class Scenes
         On(exit.GetComponent<Button>(), powers, "ClosePanel");
         for (int i = 0; i < 3; i++)
         {
-            PowerObject(slots, boosters.transform, slots, "Slot", -1, false, "Select");
+            PowerObject(slots, boosters.transform, slots, "Slot" + (i + 1), -1, false, "Select");
         }
         for (int i = 0; i < 7; i++)
         {

@@ -133,7 +133,7 @@ namespace UnityEngine.UI
         void IFrameDriven.Advance(float deltaTime)
         {
             float top = 0;
-            foreach (RectTransform child in transform.children.OfType<RectTransform>().Where(c => c.gameObject.activeSelf))
+            foreach (RectTransform child in transform.children.OfType<RectTransform>().Where(c => c.gameObject.selfActive))
             {
                 child.localPosition = new Vector3(child.localPosition.x, top - child.sizeDelta.y / 2, child.localPosition.z);
                 top -= child.sizeDelta.y;

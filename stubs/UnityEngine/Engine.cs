@@ -498,7 +498,7 @@ namespace UnityEngine
 
         private static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(source.name) { activeSelf = source.activeSelf, tagName = source.tagName };
+            var copy = new GameObject(source.name) { selfActive = source.selfActive, tagName = source.tagName };
             map[source] = copy;
             map[source.transform] = copy.transform;
             copy.transform.localPosition = source.transform.localPosition;

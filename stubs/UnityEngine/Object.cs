@@ -55,7 +55,7 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
-        [NonSerialized] internal bool activeSelf = true;
+        [NonSerialized] internal bool selfActive = true;
         [NonSerialized] internal string tagName = "Untagged";
         [NonSerialized] internal bool kept;
 
@@ -72,7 +72,9 @@ namespace UnityEngine
 
         public string tag { get => tagName; set => tagName = value; }
 
-        public bool activeInHierarchy => activeSelf && !destroyed && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeSelf => selfActive;
+
+        public bool activeInHierarchy => selfActive && !destroyed && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
 
         internal Component Attach(Component c)
         {
@@ -98,12 +100,12 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
-            if (activeSelf == value)
+            if (selfActive == value)
             {
                 return;
             }
             List<GameObject> before = Engine.Subtree(this).Where(g => g.activeInHierarchy).ToList();
-            activeSelf = value;
+            selfActive = value;
             Engine.ActivationChanged(this, before);
         }
 

@@ -3258,9 +3258,9 @@ public class GridController : MonoBehaviour
                 sD.lastSuccesLevel = levelData.levelNumber;
             }
 
-            sD.UnlockNextLevelByLevel(levelData.levelNumber + 1);
-
             winScreen.GetComponent<FinalPanel>().SetValues(prize);
+
+            sD.UnlockNextLevelByLevel(levelData.levelNumber + 1);
 
         }
         else
