@@ -52,7 +52,7 @@ public static partial class Scenes
     {
         Transition();
         Transform canvas = Canvas("ShopCanvas").transform;
-        Add<TMP_Text>(Obj("Coins", canvas, -400, 900, "Coins"));
+        Add<ReloadValues>(Add<TMP_Text>(Obj("Coins", canvas, -400, 900, "Coins")).gameObject);
         Back(canvas);
         GameObject time = Obj("Time", canvas, 0, 700, "Time");
         OpenScene open = Add<OpenScene>(time);
