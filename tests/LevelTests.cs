@@ -199,8 +199,24 @@ public class LevelTests : Play
     }
 
     [Fact]
+    public void TheSpectrumMakesAColourBombAndTheWandSwapsWithoutAMatch()
+    {
+        OpenLevel(1, 4, 6);
+        Paint();
+        Do("click Power0", "tap 3 3", "wait 2");
+        Assert.Equal(Special.COLORBOMB, Grid.GetPieceOnPosition(3, 3).specType);
+        PieceController left = Grid.GetPieceOnPosition(6, 0), right = Grid.GetPieceOnPosition(6, 1);
+        Do("click Power1", "swipe 6 0 6 1", "wait 2");
+        Assert.Equal((6, 1, 6, 0), (left.CurrentX, left.CurrentY, right.CurrentX, right.CurrentY));
+        Assert.Equal(20, Grid.Moves);
+        Assert.Equal((2, 2), (Save.GetPower(4).index, Save.GetPower(6).index));
+        NoErrors();
+    }
+
+    [Fact]
     public void WinningALevelPaysItsPrizeAndUnlocksTheNext()
     {
+        Do("wait 5", "click Missions", "wait 2", "click Back", "wait 1");
         OpenLevel(1);
         for (int i = 0; i < 20 && !Do("show").Contains("[ToMenu]"); i++)
         {
@@ -213,6 +229,7 @@ public class LevelTests : Play
         Assert.Equal(2, Save.GetLastUnlockedLevel());
         Do("click ToMenu", "wait 2");
         Assert.Equal("MainMenu", Engine.SceneName);
+        Assert.Contains("Progress: 1/", Do("wait 2", "click Missions", "wait 2", "show"));
         NoErrors();
     }
 
@@ -241,10 +258,16 @@ public class LevelTests : Play
     [Fact]
     public void TheTwentiethLossInARowOpensAnOffer()
     {
-        Restart(save => save["loseStreak"] = 19);
+        Restart(save =>
+        {
+            save["loseStreak"] = 19;
+            save["coins"]["value"] = 150;
+        });
         OpenLevel(1);
         Grid.Moves = 1;
-        Do(BoardReader.FindSwap(), "wait 5");
+        Assert.Contains("Price: 65", Do(BoardReader.FindSwap(), "wait 4", "show"));
+        Assert.Contains("[ToMenu]", Do("click NoThanks", "wait 3", "show"));
+        Assert.Equal(154, Save.coins.Value);
         Assert.Equal(0, Save.LoseStreak);
         Assert.True(Save.GetShop().isUnlocked || Save.GetChest().isUnlocked);
     }
