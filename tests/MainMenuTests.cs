@@ -58,13 +58,16 @@ public class MainMenuTests : Play
     [Fact]
     public void LanguagesComeFromTheLocalesAndAreSaved()
     {
+        Restart();
         Do("wait 5", "click Settings");
         Assert.Contains("LanguageName: English", Do("show"));
         Assert.Contains("LanguageName: Русский", Do("click PrevLang", "show"));
         Assert.Contains("LanguageName: English", Do("click NextLang", "click NextLang", "click PrevLang", "show"));
         Do("click NextLang", "click NextLang");
         Assert.Contains("LevelTitle: Nivel 1", Do("click 1", "show"));
+        Do("click Missions", "wait 2", "click Back", "wait 2");
         Assert.Equal(2, Save.GetLanguage());
+        Assert.Contains("LanguageName: Español", Do("click Settings", "show"));
 
         Location location = Get<Location>("Localisation");
         Assert.Equal("Recoge 20 joyas rojas", location.GetStringWithID("MissionCollectKey", "20", "rojas"));

@@ -175,6 +175,7 @@ public class SaveData : MonoBehaviour
     {
         QualitySettings.vSyncCount = 0;
         Application.targetFrameRate = 144;
+        if (GameObject.FindGameObjectWithTag("Data") != gameObject) return; //a second Data object, in MainMenu again, is destroyed: the kept one holds the game
         ReadFile();
     }
 
