@@ -66,13 +66,15 @@ public static partial class Scenes
             TMP_Text title = Text("BoosterTitle", button.transform, locationId: "");
             Add<TitleText>(title.gameObject, "cg", Add<CanvasGroup>(title.gameObject, "alpha", 0f));
             PowerInGame power = Add<PowerInGame>(button.gameObject,
-                "sprites", BoosterSprites(), "bgSprts", Make<PowerObject.BgSprts>("idle", Sprite("idle"), "choosen", Sprite("choosen")),
+                "sprites", BoosterSprites(), "bgSprts", BoosterBackgrounds(),
                 "selectedPowersParent", powers, "gc", controller, "bgImage", button.GetComponent<Image>(), "image", Image("Icon", button.transform),
                 "powerText", Text("BoosterText", button.transform, locationId: ""), "powerTtileText", title, "mapBgImage", boardBackground,
                 "buttonClick", Clip("click"));
             On(button, power, "Select");
         }
     }
+
+    private static PowerObject.BgSprts BoosterBackgrounds() => Make<PowerObject.BgSprts>("idle", Sprite("idle"), "choosen", Sprite("choosen"));
 
     private static WheelObject.ObjSprts BoosterSprites()
         => Make<WheelObject.ObjSprts>("bomb", Sprite("bomb"), "hammer", Sprite("hammer"), "saw", Sprite("saw"), "slingshot", Sprite("slingshot"),

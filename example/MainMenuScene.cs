@@ -188,9 +188,7 @@ public static partial class Scenes
     {
         Button button = Button(name, parent);
         PowerObject power = Add<PowerObject>(button.gameObject,
-            "sprites", Make<WheelObject.ObjSprts>("bomb", Sprite("bomb"), "hammer", Sprite("hammer"), "saw", Sprite("saw"), "slingshot", Sprite("slingshot"),
-                "spectrum", Sprite("spectrum"), "tornado", Sprite("tornado"), "wand", Sprite("wand")),
-            "plus", Sprite("plus"), "bgSprts", Make<PowerObject.BgSprts>("idle", Sprite("idle"), "choosen", Sprite("choosen")),
+            "sprites", BoosterSprites(), "plus", Sprite("plus"), "bgSprts", BoosterBackgrounds(),
             "selectedPowersParent", slots, "canBeChoosenPowersParent", choosable,
             "bgImage", button.GetComponent<Image>(), "image", Image("Icon", button.transform), "indexSprts", Sprites("index", 2),
             "indexImage", Image("IndexBg", button.transform), "indexText", Text("Count", button.transform), "buttonClick", Clip("click"),
