@@ -56,7 +56,8 @@ public class LevelTests : Play
 
     private static PieceController[] Pieces => Engine.All.Select(g => g.GetComponent<PieceController>()).Where(p => p != null && p.transform.parent?.name == "Pieces").ToArray();
 
-    private int Goal => int.Parse(Named("Count").GetComponent<TMP_Text>().text == "" ? "0" : Named("Count").GetComponent<TMP_Text>().text);
+    /// <summary>The first goal's count left; its text is empty once the goal is met.</summary>
+    private static int Goal => int.TryParse(Named("Count").GetComponent<TMP_Text>().text, out int left) ? left : 0;
 
     [Fact]
     public void ASwapThatMatchesCostsAMoveAndOneThatDoesNotSwapsBack()
