@@ -62,7 +62,7 @@ public static partial class Scenes
 
         GameObject win = Obj("WinPanel", canvas, active: false);
         Add<WinPanelShop>(win, "itemImage", Image("WonBooster", win.transform), "countText", Text("WonCount", win.transform));
-        On(Button("Collect", win.transform), win, "SetActive", false);
+        Button collect = Button("Collect", win.transform);
 
         GameObject chestPanel = Obj("ChestPanel", canvas, active: false);
         Image chestImage = Image("OpenedChest", chestPanel.transform);
@@ -73,6 +73,7 @@ public static partial class Scenes
             "bgOpened", Sprite("bgOpened"), "chestOpened", Sprite("chestOpened"), "winPanel", win,
             "prizeItem", Make<OpenningChestPanel.Prize>("itemsToWin", Enumerable.Range(0, 7).Select(i =>
                 Make<OpenningChestPanel.Item>("defaultValue", new[] { 40, 30, 35, 45, 50, 60, 25 }[i], "sprite", Sprite("booster" + i))).ToArray()));
+        On(On(collect, win, "SetActive", false), chestPanel, "SetActive", false);
 
         GameObject items = Obj("Items", canvas, tag: "Items");
         ShopItem[] shopItems = Enumerable.Range(0, 3).Select(i =>

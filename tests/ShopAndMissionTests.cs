@@ -69,7 +69,7 @@ public class ShopAndMissionTests : Play
     }
 
     [Fact]
-    public void AChestOpensToABoosterPrizeSizedByItsPrice()
+    public void EachChestOpensToABoosterPrizeSizedByItsPrice()
     {
         Restart(save =>
         {
@@ -81,11 +81,13 @@ public class ShopAndMissionTests : Play
         Assert.Contains("[Open 500]", shown);
         Assert.Contains("[Open 750]", shown);
         int owned = Save.GetPowersInLevel().Count + Enumerable.Range(0, 7).Sum(t => Save.GetPower(t).index);
-        Do("click 500", "wait 15");
-        Assert.Equal(500, Save.coins.Value);
-        string count = Named("WonCount").GetComponent<TMPro.TMP_Text>().text;
-        Assert.Equal(owned + int.Parse(count.Substring(1)), Enumerable.Range(0, 7).Sum(t => Save.GetPower(t).index));
-        Assert.True(int.Parse(count.Substring(1)) >= 1);
+        int Won() => int.Parse(Named("WonCount").GetComponent<TMPro.TMP_Text>().text.Substring(1));
+        Do("click 250", "wait 15");
+        int first = Won();
+        Do("click Collect", "click 500", "wait 15");
+        Assert.Equal(250, Save.coins.Value);
+        Assert.Equal(owned + first + Won(), Enumerable.Range(0, 7).Sum(t => Save.GetPower(t).index));
+        Assert.True(first >= 1 && Won() >= 1);
         NoErrors();
     }
 
