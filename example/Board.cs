@@ -10,7 +10,7 @@ public static class Board
     private static TileInfo[,] Tiles => Grid?.GetLevelGrid().tiles;
 
     /// <summary>Row by row: a letter a colour (G B P O R W Y), then - | * for line and bomb jewels, @ a colour bomb, D a dropper,
-    /// . an empty cell, # a hole; then the special tile with its layers (s slime, c cage, b box, t stone, p pot, k cake).</summary>
+    /// . an empty cell, # a hole; ! a jewel whose hint is showing; then the special tile with its layers (s slime, c cage, b box, t stone, p pot, k cake).</summary>
     public static string Print()
     {
         TileInfo[,] tiles = Tiles;
@@ -48,7 +48,8 @@ public static class Board
         {
             return "@" + layer;
         }
-        return "?GBPORWY"[(int)piece.type] + " -|*"[(int)piece.specType].ToString().Trim() + layer;
+        string hint = piece.GetComponent<Animator>().State == "ShowJewel" ? "!" : "";
+        return "?GBPORWY"[(int)piece.type] + " -|*"[(int)piece.specType].ToString().Trim() + hint + layer;
     }
 
     public static string Touch(int[] cells)

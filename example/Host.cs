@@ -38,8 +38,13 @@ public class Host
         switch (words[0])
         {
             case "click":
-                Button button = Find<Button>(rest, b => b.interactable);
-                if (button == null)
+                CanvasGroup transition = GameObject.FindGameObjectWithTag("Transition")?.GetComponent<CanvasGroup>();
+                Button button = Find<Button>(rest, b => b.interactable && (b.name != "Bridge" || rest == "Bridge") && Reachable(b.transform));
+                if (transition != null && transition.blocksRaycasts)
+                {
+                    output = "the screen is covered\n";
+                }
+                else if (button == null)
                 {
                     output = "no button " + rest + "\n";
                 }
@@ -105,6 +110,10 @@ public class Host
         }
         return text?.text ?? "";
     }
+
+    /// <summary>No CanvasGroup above it lets raycasts through, as Unity's raycast asks.</summary>
+    private static bool Reachable(Transform t)
+        => t == null || (t.GetComponent<CanvasGroup>() is not CanvasGroup g || g.blocksRaycasts || !g.enabled) && Reachable(t.parent);
 
     public static T Find<T>(string label, Func<T, bool> usable) where T : Component
         => Active<T>().FirstOrDefault(c => usable(c) && (c.name == label || Label(c.gameObject) == label));

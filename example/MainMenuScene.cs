@@ -24,14 +24,14 @@ public static partial class Scenes
         Transform canvas = Canvas("MainMenu").transform;
         TopBar(canvas, prefabs);
 
-        // Map: six maps on screen, the river second from the top
+        // Map: six maps on screen, the river on top
         GameObject[] mapPrefabs = Enumerable.Range(0, 3).Select(i => MapPrefab("Map" + (i + 1), prefabs)).Append(RiverPrefab(prefabs)).ToArray();
         GameObject scroll = Obj("Map", canvas);
         GameObject maps = Obj("Maps", scroll.transform);
         Add<LayoutGroup>(maps);
         ((RectTransform)maps.transform).sizeDelta = new Vector2(1080, 6 * 1030);
-        MapInfo[] onScreen = new[] { 0, 3, 2, 1, 0, 2 }.Select(i => Object.Instantiate(mapPrefabs[i], Vector3.zero, Quaternion.identity, maps.transform).GetComponent<MapInfo>()).ToArray();
-        onScreen[1].GetComponent<RiverLogic>().mapAfterBridge = onScreen[0];
+        MapInfo[] onScreen = new[] { 3, 1, 0, 2, 1, 0 }.Select(i => Object.Instantiate(mapPrefabs[i], Vector3.zero, Quaternion.identity, maps.transform).GetComponent<MapInfo>()).ToArray();
+        onScreen[0].GetComponent<RiverLogic>().mapAfterBridge = onScreen[1];
         ScrollRect scrollRect = Add<ScrollRect>(scroll, "content", (RectTransform)maps.transform);
         scrollRect.verticalNormalizedPosition = 0;
         TouchDetector touch = Add<TouchDetector>(scroll, "sr", scrollRect);
@@ -144,14 +144,14 @@ public static partial class Scenes
             "slider", Add<Slider>(Obj("LoadingBar", loading.transform)), "menuMusic", Clip("menuMusic"), "transitionClip", Clip("transition"));
     }
 
-    /// <summary>A map of five level buttons; each button's click hands itself to MapInfo.GetLevelNumber.</summary>
+    /// <summary>A map of four level buttons; each button's click hands itself to MapInfo.GetLevelNumber.</summary>
     private static GameObject MapPrefab(string name, Transform prefabs)
     {
         GameObject map = Obj(name, prefabs);
         ((RectTransform)map.transform).sizeDelta = new Vector2(1080, 1030);
         Image("Background", map.transform);
         MapInfo info = Add<MapInfo>(map, "buttonClick", Clip("click"));
-        info.levelsInMap = Enumerable.Range(0, 5).Select(i =>
+        info.levelsInMap = Enumerable.Range(0, 4).Select(i =>
         {
             Button button = Button("LevelButton", map.transform);
             button.transform.localPosition = new Vector3((i % 2) * 200 - 100, -400 + 200 * i, 0);

@@ -12,7 +12,7 @@ public class DataTests : Play
     public void LevelsLoadFromTheJsonWithTheirTilesAndGoals()
     {
         LevelDataJson data = Get<LevelDataJson>("Data");
-        Assert.Equal(25, data.levels.levels.Length);
+        Assert.Equal(40, data.levels.levels.Length);
         LevelDataJson.Level first = data.GetDataOfLevel(1);
         Assert.Equal((7, 7, 1), (first.rows, first.cols, first.levelNumber));
         Assert.Equal(new[] { 2, 2, 2, 2, 2, 2, 2 }, Enumerable.Range(0, 7).Select(c => first.playableTiles[0, c]));
@@ -31,7 +31,7 @@ public class DataTests : Play
         Assert.Equal((2, 2), (droppers.goals[0].goalIndex[0], droppers.goals[0].goalValue));
         Assert.Equal(new[] { (1, 6), (1, 4), (1, 5) }, new[] { 6, 7, 8 }.Select(l => (data.GetDataOfLevel(l).goals[0].goalIndex[0], data.GetDataOfLevel(l).goals[0].goalIndex[1])));
         Assert.Equal(new[] { (0, 1), (1, 1) }, data.GetDataOfLevel(10).goals.Take(2).Select(g => (g.goalIndex[0], g.goalIndex[1])));
-        Assert.Equal(0, data.GetDataOfLevel(26).rows);
+        Assert.Equal(0, data.GetDataOfLevel(41).rows);
     }
 
     [Fact]

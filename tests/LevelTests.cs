@@ -76,8 +76,8 @@ public class LevelTests : Play
         Assert.Equal(3, Grid.collectedJewels[(int)PieceController.Type.BLUE]);
         Assert.DoesNotContain(".", Do("show").Split("moves left")[1]);
         Assert.Equal(49, Pieces.Length);
-        Do("wait 8");
-        Assert.Contains(Pieces, p => p.GetComponent<Animator>().State == "ShowJewel");
+        Assert.DoesNotContain("!", Do("show").Split("moves left")[1]);
+        Assert.Contains("!", Do("wait 8", "show").Split("moves left")[1]);
         NoErrors();
     }
 

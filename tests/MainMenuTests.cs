@@ -20,7 +20,9 @@ public class MainMenuTests : Play
         Assert.Contains("music: menuMusic", shown);
         Assert.InRange(Named("LevelButton", "4").transform.position.y, -0.4f, 0.4f);
 
-        shown = Do("click Missions", "wait 2", "click Back", "wait 2", "show");
+        Assert.Equal("the screen is covered\n", Do("click Missions", "wait 1", "click Back"));
+        shown = Do("wait 2", "click Back", "wait 2", "show");
+        Assert.Equal("MainMenu", Engine.SceneName);
         Assert.DoesNotContain("LoadingText", shown);
         Assert.Single(GameObject.FindGameObjectsWithTag("Data"));
         NoErrors();
@@ -76,10 +78,16 @@ public class MainMenuTests : Play
         Assert.Equal(1, Save.GetLanguage());
     }
 
+    /// <summary>The numbers of the level buttons on the map, from the bottom map up.</summary>
+    private static int[] LevelsOnMap() => Named("Maps").transform.Cast<Transform>().Reverse()
+        .SelectMany(map => map.Cast<Transform>().Where(b => b.name == "LevelButton" && b.gameObject.activeSelf))
+        .Select(b => int.Parse(Host.Label(b.gameObject))).ToArray();
+
     [Fact]
     public void TheMapNumbersItsLevelsAndScrollsAcrossTheRiver()
     {
-        Do("wait 5");
+        Do("wait 5", "scroll down");
+        Assert.Equal(Enumerable.Range(1, 20), LevelsOnMap());
         Assert.True(Named("LevelButton", "1").GetComponent<Button>().interactable);
         Assert.False(Named("LevelButton", "2").GetComponent<Button>().interactable);
         Do("click UnlockLevels", "click AddCoins", "click Missions", "wait 2", "click Back", "wait 3");
@@ -89,14 +97,25 @@ public class MainMenuTests : Play
         Assert.False(Named("LevelButton", "12").GetComponent<Button>().interactable);
         Assert.Equal(30, Save.coins.Value);
 
-        Do("click 7", "wait 1", "click Close", "wait 3");
-        Assert.True(Named("LevelButton", "7").transform.GetChild(1).gameObject.activeSelf);
+        Assert.Contains("LevelTitle: Level 2", Do("click 2", "show"));
+        Do("click Close", "wait 3");
+        Assert.True(Named("LevelButton", "2").transform.GetChild(1).gameObject.activeSelf);
         Assert.False(Named("LevelButton", "1").transform.GetChild(1).gameObject.activeSelf);
 
-        Do("scroll down");
-        Assert.Equal(6, Named("Maps").transform.childCount);
-        Do("scroll up", "scroll up");
-        Assert.Contains(Named("Maps").transform.Cast<Transform>(), map => map.name.StartsWith("River"));
+        for (int i = 0; i < 7; i++)
+        {
+            Do("scroll up");
+        }
+        Assert.Equal(Enumerable.Range(21, 20), LevelsOnMap());
+        Assert.StartsWith("River", Named("Maps").transform.GetChild(0).name);
+        Assert.DoesNotContain("[Bridge", Do("show"));
+        for (int i = 0; i < 7; i++)
+        {
+            int[] shown = LevelsOnMap();
+            Assert.Equal(Enumerable.Range(shown[0], shown.Length), shown);
+            Do("scroll down");
+        }
+        Assert.Equal(Enumerable.Range(1, 20), LevelsOnMap());
         NoErrors();
     }
 
@@ -111,7 +130,7 @@ public class MainMenuTests : Play
         });
         Do("wait 5", "click Bridge");
         Assert.Equal(21, Save.GetLastUnlockedLevel());
-        Assert.True(Named("LevelButton", "21").GetComponent<Button>().interactable);
+        Assert.Contains("LevelTitle: Level 21", Do("scroll up", "click 21", "show"));
         Assert.Equal("MainMenu", Engine.SceneName);
 
         Restart(save =>
@@ -123,6 +142,7 @@ public class MainMenuTests : Play
         Do("wait 5", "click Bridge", "wait 2");
         Assert.Equal(20, Save.GetLastUnlockedLevel());
         Assert.Equal("Missions", Engine.SceneName);
+        NoErrors();
     }
 
     [Fact]
