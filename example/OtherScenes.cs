@@ -67,7 +67,8 @@ public static partial class Scenes
         GameObject chestPanel = Obj("ChestPanel", canvas, active: false);
         Image chestImage = Image("OpenedChest", chestPanel.transform);
         OpenningChestPanel opening = Add<OpenningChestPanel>(chestPanel, "bg", Image("ChestBackground", chestPanel.transform), "chest", chestImage,
-            "cg", Add<CanvasGroup>(chestPanel), "effect", Group("Flash", chestPanel.transform, 0), "openClip", Clip("open"), "pulseClip", Clip("pulse"),
+            "cg", Add<CanvasGroup>(chestPanel), "effect", Group("Flash", chestPanel.transform, 0),
+            "smoothTime", 0.25f, "smoothTimeChest", 0.25f, "smoothTimeEffect", 0.25f, "openClip", Clip("open"), "pulseClip", Clip("pulse"),
             "fogsAndQMarks", Enumerable.Range(0, 4).Select(i => Add<EffectNearChest>(Obj("Fog" + i, chestPanel.transform, 100 * i, 0),
                 "hasToOpen", true, "hasToScale", i % 2 == 0, "direction", (EffectNearChest.Direction)i)).ToArray(),
             "bgOpened", Sprite("bgOpened"), "chestOpened", Sprite("chestOpened"), "winPanel", win,

@@ -69,12 +69,14 @@ public class ShopAndMissionTests : Play
     }
 
     [Fact]
-    public void EachChestOpensToABoosterPrizeSizedByItsPrice()
+    public void EachChestOpensToABoosterPrizeSizedByItsPriceAndTheLastEndsTheOffer()
     {
         Restart(save =>
         {
-            save["coins"]["value"] = 1000;
+            save["coins"]["value"] = 5000;
             save["chest"]["endUnixTime"] = Now + 900;
+            save["chests"] = Newtonsoft.Json.Linq.JArray.FromObject(new[] { 250, 500, 750 }.Select((value, pos) =>
+                new ShopChest.Chest { value = value, hasMoney = true, isEnabled = true, pos = pos }));
         });
         string shown = Do("wait 5", "click ChestOffer", "wait 2", "show");
         Assert.Contains("[Open 250]", shown);
@@ -82,12 +84,19 @@ public class ShopAndMissionTests : Play
         Assert.Contains("[Open 750]", shown);
         int owned = Save.GetPowersInLevel().Count + Enumerable.Range(0, 7).Sum(t => Save.GetPower(t).index);
         int Won() => int.Parse(Named("WonCount").GetComponent<TMPro.TMP_Text>().text.Substring(1));
-        Do("click 250", "wait 15");
-        int first = Won();
-        Do("click Collect", "click 500", "wait 15");
-        Assert.Equal(250, Save.coins.Value);
-        Assert.Equal(owned + first + Won(), Enumerable.Range(0, 7).Sum(t => Save.GetPower(t).index));
-        Assert.True(first >= 1 && Won() >= 1);
+        int won = 0;
+        foreach (string chest in new[] { "250", "500", "750" })
+        {
+            Do("click " + chest, "wait 3.5");
+            Assert.True(Won() >= 1);
+            won += Won();
+            Do("click Collect");
+        }
+        Assert.Equal(3500, Save.coins.Value);
+        Assert.Equal(owned + won, Enumerable.Range(0, 7).Sum(t => Save.GetPower(t).index));
+        Do("wait 3");
+        Assert.Equal("MainMenu", Engine.SceneName);
+        Assert.False(Save.GetChest().isUnlocked);
         NoErrors();
     }
 
