@@ -32,6 +32,8 @@ public class DataTests : Play
         Assert.Equal(new[] { (1, 6), (1, 4), (1, 5) }, new[] { 6, 7, 8 }.Select(l => (data.GetDataOfLevel(l).goals[0].goalIndex[0], data.GetDataOfLevel(l).goals[0].goalIndex[1])));
         Assert.Equal(new[] { (0, 1), (1, 1) }, data.GetDataOfLevel(10).goals.Take(2).Select(g => (g.goalIndex[0], g.goalIndex[1])));
         Assert.Equal(0, data.GetDataOfLevel(41).rows);
+        Scenes.Add<LevelDataJson>(new GameObject("NoLevelFile"));
+        NoErrors();
     }
 
     [Fact]

@@ -87,10 +87,13 @@ public class LevelTests : Play
         OpenLevel(1, 1);
         Paint();
         Grid.GetPieceOnPosition(1, 4).type = PieceController.Type.ORANGE;
+        Grid.GetPieceOnPosition(3, 3).specType = Special.LINEH;
         Assert.Contains("Word: No more moves", Do("click Power0", "tap 6 0", "show"));
         Assert.True(Named("Vase").activeSelf);
         Do("wait 4");
         Assert.NotNull(BoardReader.FindSwap());
+        Assert.Equal(PieceController.Type.ORANGE, Assert.Single(Pieces, p => p.specType != Special.NONE && p.specType != Special.DROPPER).type);
+        Assert.Equal(Special.LINEH, Pieces.Single(p => p.specType != Special.NONE).specType);
         Assert.Equal(20, Grid.Moves);
         NoErrors();
     }
@@ -116,6 +119,34 @@ public class LevelTests : Play
         {
             Assert.Equal(made, Assert.Single(specials).specType);
         }
+        NoErrors();
+    }
+
+    [Fact]
+    public void AFourAcrossThenAFourDownMakeEachItsOwnLineJewel()
+    {
+        OpenLevel(1);
+        Paint("", "", "", "...G", "...G", "...BG", "...G");
+        Do("swipe 5 4 5 3", "wait 3");
+        Paint("", "", "", "GGBG", "..G");
+        Do("swipe 4 2 3 2", "wait 3");
+        Assert.Equal(new[] { Special.LINEH, Special.LINEV }, Pieces.Where(p => p.specType != Special.NONE).Select(p => p.specType).OrderBy(t => t));
+        NoErrors();
+    }
+
+    [Fact]
+    public void APieceThatEndsAMoveToBeDestroyedGoesOnceAndACageTakesTheBlow()
+    {
+        OpenLevel(4);
+        PieceController caged = Grid.GetPieceOnPosition(4, 0);
+        caged.Move(Grid.GetWorldPosition(4, 0), 0.05f, true);
+        PieceController plain = Grid.GetPieceOnPosition(0, 3);
+        Vector3 at = Grid.GetWorldPosition(0, 3);
+        plain.MoveToMoreDestinations(new[] { at, at, at }, new[] { 0.05f, 0.05f, 0.05f }, true);
+        Do("wait 2");
+        Assert.Same(caged, Grid.GetPieceOnPosition(4, 0));
+        Assert.False(caged.IsMoving || caged.MustEnd);
+        Assert.True(plain == null);
         NoErrors();
     }
 

@@ -320,9 +320,9 @@ public class LevelDataJson : MonoBehaviour
                     }
                 }
             }
-        }
 
-        LoadData();
+            LoadData();
+        }
     }
 
     private void OnValidate()

@@ -102,6 +102,8 @@ public class PieceController : MonoBehaviour
                     transform.localPosition.x < endPos.x + 0.05f &&
                     transform.localPosition.y > endPos.y - 0.05f && transform.localPosition.y < endPos.y + 0.05f)
                 {
+                    isMoving = false;
+                    destroyAfterMove = false;
                     DestroyPiece(1);
                 }
             }
@@ -125,13 +127,15 @@ public class PieceController : MonoBehaviour
                     transform.position.x < endPos.x + 0.05f &&
                     transform.position.y > endPos.y - 0.05f && transform.position.y < endPos.y + 0.05f)
                 {
+                    isMovingP = false;
+                    destroyAfterMove = false;
                     DestroyPiece(1);
                 }
             }
         }
         else if (isMovingM)
         {
-            if (!destroyAfterMove)
+            if (currentIndex < 3)
             {
                 if (shake)
                 {
@@ -163,6 +167,11 @@ public class PieceController : MonoBehaviour
                 else
                 {
                     isMovingM = false;
+                    if (destroyAfterMove)
+                    {
+                        destroyAfterMove = false;
+                        DestroyPiece(1);
+                    }
                 }
             }
         }
@@ -456,6 +465,7 @@ public class PieceController : MonoBehaviour
     public void ChangeSpecialType(int num, bool destroySpecial = true, bool playAudio = true)
     {
         AudioSource audioSource = GameObject.FindGameObjectWithTag("Sounds").GetComponent<AudioSource>();
+        Type colour = type;
 
         switch (num)
         {
@@ -518,7 +528,7 @@ public class PieceController : MonoBehaviour
                     GC.GetLevelGrid().tiles[x, y].cage.GetState() - 1);
             }
             
-            GC.SubtractJewelGoal((int)type);
+            GC.SubtractJewelGoal((int)colour);
         }
     }
 

@@ -524,11 +524,13 @@ public class GridController : MonoBehaviour
                         if (GetPieceOnPosition(x, y) == null)
                         {
                             SetTileStartPiece(x, y, board[x, y] - 1, vase.vaseBottomTarget.position);
-                            if (spS.Count > 0 && spS[0][0] == x && spS[0][1] == y)
+                            int[] spAt = spS.Find(sp => sp[0] == x && sp[1] == y);
+                            if (spAt != null)
                             {
-                                Debug.Log(GetPieceOnPosition(x, y) + " specType --> " + spS[0][2]);
-                                GetPieceOnPosition(x, y).ChangeSpecialType(spS[0][2], false, true);
-                                spS.Remove(spS[0]);
+                                Debug.Log(GetPieceOnPosition(x, y) + " specType --> " + spAt[2]);
+                                // ChangeSpecialType numbers LINEV 1 and LINEH 2, the other way round from SpecialType
+                                GetPieceOnPosition(x, y).ChangeSpecialType(spAt[2] < 3 ? 3 - spAt[2] : spAt[2], false, true);
+                                spS.Remove(spAt);
                             }
                         }
                     }
@@ -681,22 +683,24 @@ public class GridController : MonoBehaviour
         for (int i = 0; i < specials; i++)
         {
             int tSpecial = 0;
+            int tColor = 0;
             int tX = 0;
             int tY = 0;
             do
             {
                 tSpecial = Random.Range(1, piecesColor.GetLength(0));
+                tColor = Random.Range(0, piecesColor.GetLength(1));
             }
-            while (piecesColor[tSpecial, i] != 0);
+            while (piecesColor[tSpecial, tColor] == 0);
             do
             {
                 tX = Random.Range(0, board.GetLength(0));
                 tY = Random.Range(0, board.GetLength(1));
             }
-            while (levelGrid.tiles[tX, tY].IsPlayable && board[tX, tY] == i);
-            piecesColor[tSpecial, i]--;
+            while (!levelGrid.tiles[tX, tY].IsPlayable || board[tX, tY] != tColor + 1 || pcS.Exists(p => p[0] == tX && p[1] == tY));
+            piecesColor[tSpecial, tColor]--;
 
-            pcS.Add(new int[]{tX,tY,tSpecial,i});
+            pcS.Add(new int[]{tX,tY,tSpecial,tColor});
         }
 
         return pcS;
@@ -3237,7 +3241,7 @@ public class GridController : MonoBehaviour
     public IEnumerator SetScreenAfter(float time, bool wasWin = false)
     {
         yield return new WaitUntil(() => GetNumberOfMovingPieces() == 0 && colsInUpdate.Count == 0 && colsInUpdateCol.Count == 0 && GetNumberOfEmptyTiles() == 0);
-        yield return new WaitForSeconds(0.5f);
+        yield return new WaitForSeconds(time);
 
         SaveData sD = GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>();
         int prize = sD.coins.currentLevelPrize;

@@ -113,14 +113,19 @@ public class MatchController : MonoBehaviour
         bool returnValue = false;
         if (!destroyAfterMatch)
         {
+            bool matched = false;
             while (isMatch3(false))
             {
+                matched = true;
                 int random = Random.Range(0, piecesInMatch.Length);
                 GC.SetTileStartPiece(piecesInMatch[random].CurrentX, piecesInMatch[random].CurrentY, -1, null);
                 piecesInMatch[random].DestroyPiece(1, false, true, true);
             }
             AudioSource audio = GameObject.FindGameObjectWithTag("Sounds").GetComponent<AudioSource>();
-            audio.PlayOneShot(matchClip, audio.volume);
+            if (matched)
+            {
+                audio.PlayOneShot(matchClip, audio.volume);
+            }
             return false;
         }
 
@@ -406,7 +411,7 @@ public class MatchController : MonoBehaviour
             if (MatchArray(piecesInMatch, 2, 5, -1))
             {
                 colsToChange = new int[cols];
-                colsToChange[currentDrag.endY] = 1;
+                colsToChange[currentDrag.endY] = 3;
                 colsToChange[currentDrag.endY + 1] = 1;
                 colsToChange[currentDrag.endY + 2] = 1;
 
@@ -499,6 +504,7 @@ public class MatchController : MonoBehaviour
         }
 
         piecesInMatch = new PieceController[4];
+        isHorizontal = false;
 
         // -------------------------
         // Check horizontal matches 4
@@ -1663,7 +1669,7 @@ public class MatchController : MonoBehaviour
                 pieceBreaker4[1] = GetNumberFromBoard(board, row, col + 3);
                 // ---------------------------------------------------
 
-                if ((checkPiece != 0) || (!GC.GetTile(row, col).cage.GetIsSpecial()))
+                if ((checkPiece != 0) && (!GC.GetTile(row, col).cage.GetIsSpecial()))
                 {
                     // Check all combinations for match 3 or make special
                     if (MatchArrayWithIntBoard(new int[] { checkPiece, othersPiece1[0], othersPiece1[1] }, GC.GetTile(row - 1, col)) ||
