@@ -75,6 +75,10 @@ public class MainMenuTests : Play
         Assert.Equal("Recoge 20 joyas rojas", location.GetStringWithID("MissionCollectKey", "20", "rojas"));
         System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo("de-DE");
         location.SetLanguageBySystem();
+        Assert.Equal(2, Save.GetLanguage());
+        Assert.Equal("Recoge 20 joyas rojas", location.GetStringWithID("MissionCollectKey", "20", "rojas"));
+        Save.SetLanguage(0);
+        location.SetLanguageBySystem();
         Assert.Equal(1, Save.GetLanguage());
     }
 
@@ -175,7 +179,7 @@ public class MainMenuTests : Play
         Assert.Equal("houseA0", Named("House").GetComponent<Image>().sprite.name.Replace("houseB", "houseA"));
         Save.AddXP(60);
         Assert.Contains("XP: 60/100", Do("show"));
-        Assert.EndsWith("2", Named("House").GetComponent<Image>().sprite.name);
+        Assert.EndsWith("1", Named("House").GetComponent<Image>().sprite.name);
         Save.AddXP(40);
         Assert.True(Named("Prize").GetComponent<Button>().interactable);
         Do("click Prize", "wait 2");

@@ -22,13 +22,16 @@ public class ShopAndMissionTests : Play
         Assert.Equal(25, Save.coins.Value);
         Assert.Equal(10, Save.GetTierSystem().currentXP);
         Assert.Contains("XP: 10/100", Do("show"));
-        Assert.Equal(DateTime.Now.Day, Save.dailyMissionDay);
+        Assert.Equal(DateTime.Today.Ticks / TimeSpan.TicksPerDay, Save.dailyMissionDay);
 
         Save.SetMissionTarget(2, 8, 5);
         shown = Do("click Back", "wait 3", "show", "click Missions", "wait 2", "show");
         Assert.Contains("Progress: 2/2", shown);
         Assert.DoesNotContain("[Reward 25]", shown);
-        Do("click 30", "wait 3");
+        UnityEngine.UI.Button reward = Named("Reward", "30").GetComponent<UnityEngine.UI.Button>();
+        reward.onClick.Invoke();
+        Assert.False(reward.interactable);
+        Do("wait 3");
         Assert.Equal(55, Save.coins.Value);
         Assert.Equal(25, Save.GetTierSystem().currentXP);
         Assert.DoesNotContain("Progress: 2/2", Do("show"));
@@ -93,6 +96,9 @@ public class ShopAndMissionTests : Play
             Do("click Collect");
         }
         Assert.Equal(3500, Save.coins.Value);
+        var endScale = typeof(EffectNearChest).GetField("endScale", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.All(Engine.All.Select(g => g.GetComponent<EffectNearChest>()).Where(e => e != null),
+            e => Assert.Contains(((Vector3)endScale.GetValue(e)).x, new[] { 3f, 0.5f, 1f }));
         Assert.Equal(owned + won, Enumerable.Range(0, 7).Sum(t => Save.GetPower(t).index));
         Do("wait 3");
         Assert.Equal("MainMenu", Engine.SceneName);

@@ -362,7 +362,7 @@ public class SaveData : MonoBehaviour
                 if (index != -1)
                 {
                     power.index += index;
-                    if(index == 0)
+                    if(power.index == 0)
                     {
                         power.inUseInLevel = false;
                     }
@@ -471,7 +471,7 @@ public class SaveData : MonoBehaviour
             if (mission.target <= mission.targetState && mission.type != Mission.TypeOfMission.Daily) return true;
             if (mission.type == Mission.TypeOfMission.Daily)
             {
-                if (dailyMissionDay != DateTime.Now.Day) return true;
+                if (dailyMissionDay != DateTime.Today.Ticks / TimeSpan.TicksPerDay) return true;
             }
         }
         return false;
@@ -881,7 +881,7 @@ public class SaveData : MonoBehaviour
         }
 
         yield return new WaitForSeconds(1);
-        yield return AddSecond();
+        StartCoroutine(AddSecond());
     }
 
     public void ReloadShopOrChest()
@@ -1266,8 +1266,8 @@ public class SaveData : MonoBehaviour
             files = json;
         }
 
-        File.Delete(Application.persistentDataPath + "/SaveData.json");
-        File.AppendAllText(Application.persistentDataPath + "/SaveData.json", files);
+        File.WriteAllText(Application.persistentDataPath + "/SaveData.json.tmp", files);
+        File.Move(Application.persistentDataPath + "/SaveData.json.tmp", Application.persistentDataPath + "/SaveData.json", true);
     }
 
     #endregion

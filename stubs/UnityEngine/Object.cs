@@ -245,6 +245,8 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(c => c.owner == this && c.root == routine);
 
         public void StopCoroutine(string methodName) => Engine.StopCoroutines(c => c.owner == this && c.methodName == methodName);
+
+        public void StopAllCoroutines() => Engine.StopCoroutines(c => c.owner == this);
     }
 
     public class YieldInstruction { }

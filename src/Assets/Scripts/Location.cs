@@ -43,9 +43,13 @@ public class Location : MonoBehaviour
             currentLocation = 0;
         }
 
-        if(GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().GetLanguage() != 0)
+        if(GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().GetLanguage() == 0)
         {
             GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().SetLanguage(currentLocation);
+        }
+        else
+        {
+            currentLocation = GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().GetLanguage();
         }
         
     }

@@ -17,6 +17,7 @@ public class MapInfo : MonoBehaviour
             AudioSource sounds = GameObject.FindGameObjectWithTag("Sounds").GetComponent<AudioSource>();
             sounds.PlayOneShot(buttonClick, sounds.volume);
         }
+        StopAllCoroutines();
         StartCoroutine(UpdateButtonsEvery(0.5f));
         choosenLevel = levelsInMap[GetIndexOfButton(btn)].LevelNum;
         GameObject.FindGameObjectWithTag("MapSystem").GetComponent<MapSpawner>().GetLevelNumber(btn.transform.position, choosenLevel);
@@ -49,7 +50,7 @@ public class MapInfo : MonoBehaviour
             }
         }
 
-        yield return UpdateButtonsEvery(time);
+        StartCoroutine(UpdateButtonsEvery(time));
     }
 
     [System.Serializable]

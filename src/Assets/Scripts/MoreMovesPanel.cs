@@ -75,6 +75,10 @@ public class MoreMovesPanel : MonoBehaviour
 
     public void BuyMoves()
     {
+        if (hasToClose)
+        {
+            return;
+        }
         GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().coins.Value -= price;
         hasToClose = true;
         closeAndPlay = true;

@@ -3,13 +3,18 @@ using UnityEngine.UI;
 
 public class ImageCutoutUI : Image
 {
+    private Material cutoutMaterial;
+
     public override Material materialForRendering
     {
         get
         {
-            Material material = new Material(base.materialForRendering);
-            material.SetInt("_StencilComp", (int)UnityEngine.Rendering.CompareFunction.NotEqual);
-            return material;
+            if (cutoutMaterial == null)
+            {
+                cutoutMaterial = new Material(base.materialForRendering);
+                cutoutMaterial.SetInt("_StencilComp", (int)UnityEngine.Rendering.CompareFunction.NotEqual);
+            }
+            return cutoutMaterial;
         }
     }
 

@@ -70,7 +70,7 @@ public class Level : MonoBehaviour
         xpImage.fillAmount = (float)tierSystem.currentXP / (float)tierSystem.requiredXP;
 
         int coins = Mathf.RoundToInt(tierSystem.reqXPForCalculations / avgXP * avgCoins/4f);
-        coins = Mathf.RoundToInt(coins / 5 * 5);
+        coins = Mathf.RoundToInt(coins / 5f) * 5;
         prize = coins;
         coinsText.text = coins.ToString();
         for (int i = checkpoints.Count - 1; i >= 0; i--)
@@ -125,7 +125,7 @@ public class Level : MonoBehaviour
         }
         for (int i = 0; i < houses[currentHouseIndex].houseParts.Length;i++)
         {
-            checkpoints.Add((100 / houses[currentHouseIndex].houseParts.Length - 1) * i);
+            checkpoints.Add((100 / (houses[currentHouseIndex].houseParts.Length - 1)) * i);
         }
         checkpoints[checkpoints.Count - 1] = checkpoints[checkpoints.Count - 1] - 1;
         SaveData sd = GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>();

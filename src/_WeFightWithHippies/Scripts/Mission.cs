@@ -150,9 +150,9 @@ public class Mission : MonoBehaviour
         else if (mission.type == TypeOfMission.Daily)
         {
             missionName.gameObject.GetComponent<GetLocation>().SetText("MissionDailyLogKey", "", "");
-            if (System.DateTime.Now.Day == GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().dailyMissionDay)
+            if (System.DateTime.Today.Ticks / System.TimeSpan.TicksPerDay == GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().dailyMissionDay)
             {
-                mission.isEnabled = false;
+                this.mission.isEnabled = false;
                 rewardButton.interactable = false;
                 coinsText.text = "";
                 xpText.text = "";
@@ -164,6 +164,7 @@ public class Mission : MonoBehaviour
 
     public void TakeReward()
     {
+        rewardButton.interactable = false;
         AddReward();
         if (mission.type != TypeOfMission.Daily)
         {
@@ -216,7 +217,7 @@ public class Mission : MonoBehaviour
     {
         if (mission.type == TypeOfMission.Daily)
         {
-            GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().dailyMissionDay = System.DateTime.Now.Day;
+            GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().dailyMissionDay = (int)(System.DateTime.Today.Ticks / System.TimeSpan.TicksPerDay);
             mission.isEnabled = false;
             rewardButton.interactable = false;
             coinsText.text = "";

@@ -70,6 +70,7 @@ public class TitleText : MonoBehaviour
             transform.localScale = Vector3.zero;
         }
 
+        StopAllCoroutines();
         fVelocity = 0;
         velocity = Vector3.zero;
         cg.alpha = 1;

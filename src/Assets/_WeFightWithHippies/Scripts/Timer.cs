@@ -52,7 +52,7 @@ public class Timer : MonoBehaviour
         {
             if (isButton)
             {
-                sd.SetShopButton(gameObject);
+                sd.SetChestButton(gameObject);
             }
             if (sd.GetChest().isUnlocked)
             {

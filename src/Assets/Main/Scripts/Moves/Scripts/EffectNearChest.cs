@@ -15,6 +15,7 @@ public class EffectNearChest : MonoBehaviour
     
     private Vector3 velocityPos = Vector3.zero;
     private Vector3 velocityScale = Vector3.zero;
+    private Vector3? firstEndScale;
 
     [SerializeField] private float smoothTimePos = 10f;
     [SerializeField] private float smoothTimeScale = 10f;
@@ -40,7 +41,7 @@ public class EffectNearChest : MonoBehaviour
         }
         if(hasToScale)
         {
-            endScale *= (Random.Range(0,2) == 0 ? 3f : 0.5f);
+            endScale = (firstEndScale ??= endScale) * (Random.Range(0,2) == 0 ? 3f : 0.5f);
             transform.localScale = startScale;
 
             smoothTimeScale = Random.Range(8f, 10f);

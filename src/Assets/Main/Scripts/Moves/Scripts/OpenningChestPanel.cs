@@ -34,6 +34,8 @@ public class OpenningChestPanel : MonoBehaviour
 
     [SerializeField] private Sprite bgOpened;
     [SerializeField] private Sprite chestOpened;
+    private Sprite bgClosed;
+    private Sprite chestClosed;
 
     [SerializeField] private GameObject winPanel;
 
@@ -58,6 +60,13 @@ public class OpenningChestPanel : MonoBehaviour
 
     private void OnEnable()
     {
+        if (chestClosed == null)
+        {
+            bgClosed = bg.sprite;
+            chestClosed = chest.sprite;
+        }
+        bg.sprite = bgClosed;
+        chest.sprite = chestClosed;
         cg.alpha = 0;
         foreach (var item in fogsAndQMarks)
         {
@@ -153,9 +162,9 @@ public class OpenningChestPanel : MonoBehaviour
 
         value = Mathf.RoundToInt(prizeItem.itemsToWin[rand].defaultValue * mainValue / 30f);
 
-        if (value % 5 != 0)
+        if (value % 5 != 0 || value == 0)
         {
-            value = Mathf.RoundToInt((value / 5) * 5);
+            value = Mathf.Max(5, Mathf.RoundToInt((value / 5) * 5));
 
         }
 

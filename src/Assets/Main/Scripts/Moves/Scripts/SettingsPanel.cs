@@ -82,6 +82,7 @@ public class SettingsPanel : Panel
             if (data.GetMusic().mutedByButton)
             {
                 data.SetMusicMutedByButton(false);
+                data.SetMusicVolume(musicSlider.value);
             }
             else
             {
@@ -110,6 +111,7 @@ public class SettingsPanel : Panel
             if (data.GetSound().mutedByButton)
             {
                 data.SetSoundMutedByButton(false);
+                data.SetSoundVolume(soundSlider.value);
             }
             else
             {
