@@ -58,6 +58,10 @@ public static class Board
         {
             return "no board\n";
         }
+        if (cells.Length < 2)
+        {
+            return "give a row and a column\n";
+        }
         PieceController piece = Grid.GetPieceOnPosition(cells[0], cells[1]);
         if (piece == null)
         {

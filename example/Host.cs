@@ -54,6 +54,10 @@ public class Host
                 }
                 break;
             case "slide":
+                if (words.Length < 3)
+                {
+                    return "slide needs a slider and a value\n";
+                }
                 string name = rest.Substring(0, rest.LastIndexOf(' '));
                 Slider slider = Find<Slider>(name, s => true);
                 if (slider == null)
@@ -73,6 +77,10 @@ public class Host
                 output = Board.Touch(words.Skip(1).Select(int.Parse).ToArray());
                 break;
             case "wait":
+                if (words.Length < 2)
+                {
+                    return "wait needs seconds\n";
+                }
                 seconds = float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture);
                 break;
             case "show":
