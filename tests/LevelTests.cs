@@ -92,8 +92,8 @@ public class LevelTests : Play
         Assert.True(Named("Vase").activeSelf);
         Do("wait 4");
         Assert.NotNull(BoardReader.FindSwap());
-        Assert.Equal(PieceController.Type.ORANGE, Assert.Single(Pieces, p => p.specType != Special.NONE && p.specType != Special.DROPPER).type);
-        Assert.Equal(Special.LINEH, Pieces.Single(p => p.specType != Special.NONE).specType);
+        PieceController special = Assert.Single(Pieces, p => p.specType != Special.NONE);
+        Assert.Equal((Special.LINEH, PieceController.Type.ORANGE), (special.specType, special.type));
         Assert.Equal(20, Grid.Moves);
         NoErrors();
     }

@@ -84,6 +84,7 @@ public class SaveData : MonoBehaviour
 
     [SerializeField] private TierSystem tierSystem;
     public int dailyMissionDay = 0;
+    public static int CurrentDay => (int)(DateTime.Today.Ticks / TimeSpan.TicksPerDay);
 
     [System.Serializable]
     public class TierSystem
@@ -471,7 +472,7 @@ public class SaveData : MonoBehaviour
             if (mission.target <= mission.targetState && mission.type != Mission.TypeOfMission.Daily) return true;
             if (mission.type == Mission.TypeOfMission.Daily)
             {
-                if (dailyMissionDay != DateTime.Today.Ticks / TimeSpan.TicksPerDay) return true;
+                if (dailyMissionDay != CurrentDay) return true;
             }
         }
         return false;

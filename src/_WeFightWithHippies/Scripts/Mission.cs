@@ -150,7 +150,7 @@ public class Mission : MonoBehaviour
         else if (mission.type == TypeOfMission.Daily)
         {
             missionName.gameObject.GetComponent<GetLocation>().SetText("MissionDailyLogKey", "", "");
-            if (System.DateTime.Today.Ticks / System.TimeSpan.TicksPerDay == GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().dailyMissionDay)
+            if (SaveData.CurrentDay == GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().dailyMissionDay)
             {
                 this.mission.isEnabled = false;
                 rewardButton.interactable = false;
@@ -217,7 +217,7 @@ public class Mission : MonoBehaviour
     {
         if (mission.type == TypeOfMission.Daily)
         {
-            GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().dailyMissionDay = (int)(System.DateTime.Today.Ticks / System.TimeSpan.TicksPerDay);
+            GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().dailyMissionDay = SaveData.CurrentDay;
             mission.isEnabled = false;
             rewardButton.interactable = false;
             coinsText.text = "";
