@@ -1081,7 +1081,7 @@ public class SaveData : MonoBehaviour
         {
             foreach (char x in text)
             {
-                files += ((char)((int)x - 33)).ToString();
+                files += ((char)(x - 33)).ToString();
             }
         }
         else
@@ -1259,7 +1259,7 @@ public class SaveData : MonoBehaviour
         {
             foreach (char x in json)
             {
-                files += ((char)((int)x + 33)).ToString();
+                files += ((char)(x + 33)).ToString();
             }
         }
         else

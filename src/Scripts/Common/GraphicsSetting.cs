@@ -21,7 +21,7 @@ public class GraphicsSetting : MonoBehaviour
     /// </summary>
     private void OnValidate()
     {
-        float gameScreenSize = (float)Screen.width / (float)Screen.height;
+        float gameScreenSize = (float)Screen.width / Screen.height;
 
         Canvas canvas = GetComponent<Canvas>();
 

@@ -67,7 +67,7 @@ public class Level : MonoBehaviour
         {
             xpText.text = tierSystem.currentXP.ToString() + "/" + tierSystem.requiredXP.ToString();
         }
-        xpImage.fillAmount = (float)tierSystem.currentXP / (float)tierSystem.requiredXP;
+        xpImage.fillAmount = (float)tierSystem.currentXP / tierSystem.requiredXP;
 
         int coins = Mathf.RoundToInt(tierSystem.reqXPForCalculations / avgXP * avgCoins/4f);
         coins = Mathf.RoundToInt(coins / 5f) * 5;

@@ -98,7 +98,7 @@ public class Mission : MonoBehaviour
             rewardButton.interactable = false;
         }
         targetText.text = targetState.ToString() + "/" + target.ToString();
-        targetImage.fillAmount = (float)targetState / (float)target;
+        targetImage.fillAmount = (float)targetState / target;
         mission.coinsReward = coins;
         coinsText.text = coins.ToString();
         mission.xpReward = xp;
@@ -134,7 +134,7 @@ public class Mission : MonoBehaviour
             rewardButton.interactable = false;
         }
         targetText.text = mission.targetState.ToString() + "/" + mission.target.ToString();
-        targetImage.fillAmount = (float)mission.targetState / (float)mission.target;
+        targetImage.fillAmount = (float)mission.targetState / mission.target;
         coinsText.text = mission.coinsReward.ToString();
         xpText.text = mission.xpReward.ToString();
         mission.isEnabled = true;

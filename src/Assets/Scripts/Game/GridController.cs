@@ -480,8 +480,8 @@ public class GridController : MonoBehaviour
                 if (pc != null)
                 {
                     pcs.Add(pc);
-                    if ((int)pc.type != 0) piecesColor[0, (int)pc.type - 1]++;
-                    if ((int)pc.specType != 0 && pc.specType != PieceController.SpecialType.DROPPER) piecesColor[(int)pc.specType, (int)pc.type - 1]++;
+                    if (pc.type != PieceController.Type.NONE) piecesColor[0, (int)pc.type - 1]++;
+                    if (pc.specType != PieceController.SpecialType.NONE && pc.specType != PieceController.SpecialType.DROPPER) piecesColor[(int)pc.specType, (int)pc.type - 1]++;
                     if(pc.specType == PieceController.SpecialType.DROPPER)
                     {
                         pcs.Remove(pc);
@@ -584,8 +584,8 @@ public class GridController : MonoBehaviour
                 if (pc != null)
                 {
                     pcs.Add(pc);
-                    if ((int)pc.type != 0) piecesColor[0, (int)pc.type - 1]++;
-                    if ((int)pc.specType != 0 && pc.specType != PieceController.SpecialType.DROPPER) piecesColor[(int)pc.specType, (int)pc.type - 1]++;
+                    if (pc.type != PieceController.Type.NONE) piecesColor[0, (int)pc.type - 1]++;
+                    if (pc.specType != PieceController.SpecialType.NONE && pc.specType != PieceController.SpecialType.DROPPER) piecesColor[(int)pc.specType, (int)pc.type - 1]++;
                     if(pc.specType == PieceController.SpecialType.DROPPER)
                     {
                         pcs.Remove(pc);
@@ -1326,7 +1326,7 @@ public class GridController : MonoBehaviour
                         RemovePieceInfoToArray(pc.CurrentY, pc);
                     }
 
-                    if ((int)pc.specType == 0)
+                    if (pc.specType == PieceController.SpecialType.NONE)
                     {
                         pc.Move(GetWorldPosition(pcs[2].CurrentX, pcs[2].CurrentY), fillTime, true);
                         StartCoroutine(SetMovingPiecesAfter(fillTime + 0.2f));
@@ -1348,7 +1348,7 @@ public class GridController : MonoBehaviour
 
                         RemovePieceInfoToArray(pc.CurrentY, pc);
 
-                        if ((int)pc.specType == 0)
+                        if (pc.specType == PieceController.SpecialType.NONE)
                         {
                             pc.Move(GetWorldPosition(pcs[2].CurrentX, pcs[2].CurrentY), fillTime, true);
                             StartCoroutine(SetMovingPiecesAfter(fillTime + 0.2f));
@@ -1689,7 +1689,7 @@ public class GridController : MonoBehaviour
                 PieceController pc = GetPieceOnPosition(xP, yP);
                 if (pc != null)
                 {
-                    if (destroySpecialToo || (int)pc.specType == 0)
+                    if (destroySpecialToo || pc.specType == PieceController.SpecialType.NONE)
                     {
                         if (pc.specType != PieceController.SpecialType.DROPPER)
                             pc.DestroyPiece(size, false, !destroySpecialToo, true);
@@ -1709,7 +1709,7 @@ public class GridController : MonoBehaviour
         for (int y = 0; y < levelData.cols; y++)
         {
             PieceController pc = GetPieceOnPosition(x, y);
-            if (pc != null && (int)pc.specType < 4) pieces.Add(GetPieceOnPosition(x, y));
+            if (pc != null && pc.specType < PieceController.SpecialType.COLORBOMB) pieces.Add(GetPieceOnPosition(x, y));
 
             tileInfos.Add(levelGrid.tiles[x, y]);
             if (!levelGrid.tiles[x, y].IsSpecialTile())
@@ -1786,7 +1786,7 @@ public class GridController : MonoBehaviour
         for (int x = 0; x < levelData.rows; x++)
         {
             PieceController pc = GetPieceOnPosition(x, y);
-            if (pc != null && (int)pc.specType < 4) pieces.Add(GetPieceOnPosition(x, y));
+            if (pc != null && pc.specType < PieceController.SpecialType.COLORBOMB) pieces.Add(GetPieceOnPosition(x, y));
 
             tileInfos.Add(levelGrid.tiles[x, y]);
             if (!levelGrid.tiles[x, y].IsSpecialTile())
@@ -1866,7 +1866,7 @@ public class GridController : MonoBehaviour
                 {
 
                     PieceController pc = GetPieceOnPosition(x + i, y + j);
-                    if (pc != null && (int)pc.specType < 4) pieces.Add(GetPieceOnPosition(x + i, y + j));
+                    if (pc != null && pc.specType < PieceController.SpecialType.COLORBOMB) pieces.Add(GetPieceOnPosition(x + i, y + j));
                     if (x + i >= 0 && x + i < levelData.rows && y + j >= 0 && y + j < levelData.cols) tileInfos.Add(levelGrid.tiles[x + i, y + j]);
                 }
 
@@ -1880,7 +1880,7 @@ public class GridController : MonoBehaviour
                 {
                     
                     PieceController pc = GetPieceOnPosition(x + i, y + j);
-                    if (pc != null && (int)pc.specType < 4) pieces.Add(GetPieceOnPosition(x + i, y + j));
+                    if (pc != null && pc.specType < PieceController.SpecialType.COLORBOMB) pieces.Add(GetPieceOnPosition(x + i, y + j));
                     if(x + i >= 0 && x + i < levelData.rows && y + j >= 0 && y + j < levelData.cols) tileInfos.Add(levelGrid.tiles[x + i, y + j]);
                 }
 
@@ -3231,11 +3231,11 @@ public class GridController : MonoBehaviour
     }
     public float GetWorldPositionX(int x)
     {
-        return (((float)(((float)(tileSize) * (3 - x))) + (((float)gap) * (3 - x))));
+        return tileSize * (3 - x) + gap * (3 - x);
     }
     public float GetWorldPositionY(int y)
     {
-        return -(((float)(((float)(tileSize) * (3 - y))) + (((float)gap) * (3 - y))));
+        return -(tileSize * (3 - y) + gap * (3 - y));
     }
 
     public IEnumerator SetScreenAfter(float time, bool wasWin = false)
@@ -3269,7 +3269,7 @@ public class GridController : MonoBehaviour
         }
         else
         {
-            prize = Mathf.RoundToInt((float)prize * sD.coins.mainValueReducerOnLose);
+            prize = Mathf.RoundToInt(prize * sD.coins.mainValueReducerOnLose);
             loseScreen.GetComponent<FinalPanel>().RemoveGoals();
             for (int i = 0; i < goals.goalObjects.Count; i++)
             {

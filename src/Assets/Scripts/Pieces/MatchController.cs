@@ -1728,7 +1728,7 @@ public class MatchController : MonoBehaviour
                 return false;
             }
 
-            if ((int)piece.type != 0)
+            if (piece.type != PieceController.Type.NONE)
             {
                 neededPiecesMatched++;
             }
@@ -1760,7 +1760,7 @@ public class MatchController : MonoBehaviour
                 return false;
             }
 
-            if ((int)piece.type != 0)
+            if (piece.type != PieceController.Type.NONE)
             {
                 neededPiecesMatched++;
             }

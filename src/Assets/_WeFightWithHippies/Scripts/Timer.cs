@@ -114,7 +114,7 @@ public class Timer : MonoBehaviour
             }
             return;
         }
-        slider.value = (float)time / 900f * 100f / 90f;
+        slider.value = time / 900f * 100f / 90f;
         string timeStr = "";
         int minutes = System.TimeSpan.FromSeconds(time).Minutes;
         timeStr += minutes.ToString() + "m ";
