@@ -104,16 +104,16 @@ public class Mission : MonoBehaviour
         mission.xpReward = xp;
         xpText.text = xp.ToString();
         mission.isEnabled = true;
-        if (type == 1)
+        if (type == (int)TypeOfMission.Collect)
         {
             string currentJewelName = missionName.gameObject.GetComponent<GetLocation>().GetTranslate(jewelIds[(int)mission.subType]);
             missionName.gameObject.GetComponent<GetLocation>().SetText("MissionCollectKey", target.ToString(), currentJewelName);
         }
-        else if (type == 2)
+        else if (type == (int)TypeOfMission.Clear)
         {
             missionName.gameObject.GetComponent<GetLocation>().SetText("MissionCLearLvlKey", target.ToString(), "");
         }
-        else if (type == 3)
+        else if (type == (int)TypeOfMission.Daily)
         {
             missionName.gameObject.GetComponent<GetLocation>().SetText("MissionDailyLogKey", "", "");
         }

@@ -3254,7 +3254,7 @@ public class GridController : MonoBehaviour
             AudioSource aS = GameObject.FindGameObjectWithTag("Sounds").GetComponent<AudioSource>();
             aS.PlayOneShot(finalPanelClips[0], aS.volume);
             winScreen.SetActive(true);
-            sD.SetMissionTarget(2, 8, 1); 
+            sD.SetMissionTarget((int)Mission.TypeOfMission.Clear, (int)Mission.SubTypeOfMission.Level, 1); 
             SetCollectedJewelsToMission();
 
             if (sD.lastSuccesLevel < levelData.levelNumber)
@@ -3299,7 +3299,7 @@ public class GridController : MonoBehaviour
 
         for (int i = 0; i < collectedJewels.Length; i++)
         {
-            sD.SetMissionTarget(1, i, collectedJewels[i]);
+            sD.SetMissionTarget((int)Mission.TypeOfMission.Collect, i, collectedJewels[i]);
         }
     }
 

@@ -6,7 +6,7 @@ public class Shop : MonoBehaviour
     [SerializeField] private GameObject chestItems;
     private void Awake()
     {
-        if (GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().GetShopState() == 0)
+        if (GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().GetShopState() == (int)SaveData.ShopState.Shop)
         {
             bonusItems.SetActive(true);
             chestItems.SetActive(false);
