@@ -357,7 +357,6 @@ public class GridController : MonoBehaviour
         else
         {
             levelGrid.tiles = new TileInfo[levelData.rows, levelData.cols];
-            int num = 0;
             for (int x = 0; x < levelData.cols; x++)
             {
                 bool spawnpointSet = false;
@@ -399,7 +398,6 @@ public class GridController : MonoBehaviour
                     {
                         levelGrid.tiles[y, x].SetTileInfo(y, x, false, false);
                     }
-                    num++;
                 }
             }
 
@@ -512,8 +510,7 @@ public class GridController : MonoBehaviour
             yield return ShufflePieces();
         }else
         {
-            List<int[]> spS = new List<int[]>();
-            spS = CountSpecials(piecesColor, board);
+            List<int[]> spS = CountSpecials(piecesColor, board);
             DestroyPieces(false, -1, true);
             for (int y = 0; y < levelData.cols; y++)
             {
@@ -1643,9 +1640,7 @@ public class GridController : MonoBehaviour
                         times[1] = fillTime;
                         times[2] = fillTime * (checkpointsXY[2, 0] - checkpointsXY[1, 0]);
 
-                        Vector3[] checkpointsUsed = checkpoints;
-
-                        pi[j].MoveToMoreDestinations(checkpointsUsed, times, false, true);
+                        pi[j].MoveToMoreDestinations(checkpoints, times, false, true);
 
                         RemovePieceInfoToArray(pi[j].CurrentY, pi[j]);
 

@@ -32,8 +32,7 @@ public class Missions : MonoBehaviour
 
     private void Awake()
     {
-        var debug = GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>();
-        debug.LoadMissions();
+        GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().LoadMissions();
     }
 
     public void CreateMission(int type, int posInArray)
