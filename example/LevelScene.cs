@@ -46,7 +46,7 @@ public static partial class Scenes
             "piecesPrefabs", Enumerable.Range(0, 7).Select(i => PiecePrefab(prefabs, Colours[i], (PieceController.Type)(i + 1), PieceController.SpecialType.NONE)).ToArray(),
             "dropper", PiecePrefab(prefabs, "Dropper", PieceController.Type.NONE, PieceController.SpecialType.DROPPER),
             "gap", 5f, "movesText", moves,
-            "goals", Make<GridController.EOGO>("goalPrefab", GoalPrefab(prefabs), "goalsParent", goals, "goalObjects", new List<GoalData>(), "goalCompleted", new List<bool>()),
+            "goals", Make<GridController.Goals>("goalPrefab", GoalPrefab(prefabs), "goalsParent", goals, "goalObjects", new List<GoalData>(), "goalCompleted", new List<bool>()),
             "vase", vase.GetComponent<Vase>(), "textOnScreenPrefab", text, "textOnScreenTopParent", textsTop, "textOnScreenBottomParent", textsBottom,
             "loseScreen", lose, "winScreen", win, "moreMovesScreen", more, "tutorial", tutorial,
             "vampireAnimation", vampire, "vampireAnimationIdle", Animations("idle", 2), "vampireAnimationWow", Animations("wow", 2),

@@ -1076,19 +1076,19 @@ public class SaveData : MonoBehaviour
         }
 
         string text = File.ReadAllText(Application.persistentDataPath + "/SaveData.json");
-        string files = "";
+        string content = "";
         if (decrypt)
         {
             foreach (char x in text)
             {
-                files += ((char)(x - 33)).ToString();
+                content += ((char)(x - 33)).ToString();
             }
         }
         else
         {
-            files = text;
+            content = text;
         }
-        LoadData(JsonUtility.FromJson<GameData>(files));
+        LoadData(JsonUtility.FromJson<GameData>(content));
         return;
     }
 
@@ -1252,22 +1252,22 @@ public class SaveData : MonoBehaviour
     {
         GetData();
         string json = JsonUtility.ToJson(gameData);
-        string files = "";
+        string content = "";
 
 
         if (encrypt)
         {
             foreach (char x in json)
             {
-                files += ((char)(x + 33)).ToString();
+                content += ((char)(x + 33)).ToString();
             }
         }
         else
         {
-            files = json;
+            content = json;
         }
 
-        File.WriteAllText(Application.persistentDataPath + "/SaveData.json.tmp", files);
+        File.WriteAllText(Application.persistentDataPath + "/SaveData.json.tmp", content);
         File.Move(Application.persistentDataPath + "/SaveData.json.tmp", Application.persistentDataPath + "/SaveData.json", true);
     }
 

@@ -187,19 +187,19 @@ public class LevelDataJson : MonoBehaviour
                     }
                 }
 
-                int tildeCounts = 0;
+                int holeCount = 0;
                 levels.levels[i].emptyRows = 0;
                 for (int k = 0; k < grid.GetLength(0); k++)
                 { 
-                    tildeCounts = 0;
+                    holeCount = 0;
                     for (int j = 0; j < grid.GetLength(1); j++)
                     {
                         if (grid[k, j].setBackground.background == 1)
                         {
-                            tildeCounts++;
+                            holeCount++;
                         }
                     }
-                    if (tildeCounts == grid.GetLength(1))
+                    if (holeCount == grid.GetLength(1))
                     {
                         levels.levels[i].emptyRows++;
                     }
@@ -207,15 +207,15 @@ public class LevelDataJson : MonoBehaviour
                 levels.levels[i].emptyCols = 0;
                 for (int j = 0; j < grid.GetLength(1); j++)
                 {
-                    tildeCounts = 0;
+                    holeCount = 0;
                     for (int k = 0; k < grid.GetLength(0); k++)
                     {
                         if (grid[k, j].setBackground.background == 1)
                         {
-                            tildeCounts++;
+                            holeCount++;
                         }
                     }
-                    if (tildeCounts == grid.GetLength(0))
+                    if (holeCount == grid.GetLength(0))
                     {
                         levels.levels[i].emptyCols++;
                     }

@@ -16,13 +16,13 @@ public class Loading : MonoBehaviour
     [SerializeField] AudioClip menuMusic;
     [SerializeField] AudioClip transitionClip;
 
-    int percntge;
-    public int Percntge {
+    int percentage;
+    public int Percentage {
         set 
         {
-            percntge = value;
-            slider.value = (float)percntge/100;
-            percentageText.text = percntge.ToString() + "%";
+            percentage = value;
+            slider.value = (float)percentage/100;
+            percentageText.text = percentage.ToString() + "%";
         }
     }
 
@@ -36,7 +36,7 @@ public class Loading : MonoBehaviour
             this.gameObject.SetActive(false);
             return;
         }
-        Percntge = 29;
+        Percentage = 29;
         cg.alpha = 1f;
         StartCoroutine(Load());
     }
@@ -68,7 +68,7 @@ public class Loading : MonoBehaviour
         int i = 30;
         while (i < 91)
         {
-            Percntge = i;
+            Percentage = i;
             yield return new WaitForSeconds(Random.Range(0.002f, 0.03f));
             i++;
         }
@@ -76,13 +76,13 @@ public class Loading : MonoBehaviour
         i = 90;
         while (i < 101)
         {
-            Percntge = i;
+            Percentage = i;
             yield return new WaitForSeconds(Random.Range(0.05f, 0.15f));
             i++;
         }
-        if (percntge >= 100)
+        if (percentage >= 100)
         {
-            Percntge = 100;
+            Percentage = 100;
             StartCoroutine(ClosePanelAfter(0.5f));
             PlayMusic();
         }

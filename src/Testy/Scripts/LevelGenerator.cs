@@ -132,16 +132,16 @@ public class LevelGenerator : MonoBehaviour
 
                 levels.levels[i].levelNumber = levelsJson.levels[i].levelNumber;
 
-                int questionSize = levelsJson.levels[i].grid.startingState.Length;
-                levels.levels[i].playableTiles = new int[questionSize];
-                levels.levels[i].tiles = new int[questionSize];
+                int length = levelsJson.levels[i].grid.startingState.Length;
+                levels.levels[i].playableTiles = new int[length];
+                levels.levels[i].tiles = new int[length];
 
-                levels.levels[i].slime = new int[questionSize];
-                levels.levels[i].cage = new int[questionSize];
-                levels.levels[i].box = new int[questionSize];
-                levels.levels[i].stone = new int[questionSize];
-                levels.levels[i].pot = new int[questionSize];
-                levels.levels[i].cake = new int[questionSize];
+                levels.levels[i].slime = new int[length];
+                levels.levels[i].cage = new int[length];
+                levels.levels[i].box = new int[length];
+                levels.levels[i].stone = new int[length];
+                levels.levels[i].pot = new int[length];
+                levels.levels[i].cake = new int[length];
 
                 int x = 0, y = 0;
 

@@ -85,7 +85,7 @@ public class GridController : MonoBehaviour
     [SerializeField]
     private int startOnX = -1;
     [SerializeField]
-    private EOGO goals;
+    private Goals goals;
     [SerializeField]
     private Vase vase;
     [SerializeField]
@@ -1153,10 +1153,10 @@ public class GridController : MonoBehaviour
                     pcs = GetPiecesByColor(startTile);
                 }
 
-                bool[] didAgo = new bool[levelData.cols];
+                bool[] matchedCols = new bool[levelData.cols];
                 foreach (PieceController pc in pcs)
                 {
-                    didAgo[pc.CurrentY] = true;
+                    matchedCols[pc.CurrentY] = true;
                     pc.DestroyPiece(1, true, true, true);
                 }
 
@@ -1303,12 +1303,12 @@ public class GridController : MonoBehaviour
 
     public void MoveAndDestroyAllPiecesInMatch(PieceController[] pcs, bool destroyImmidately = false, int changePieceTo = -1)
     {
-        bool[] didAgo = new bool[levelData.cols];
+        bool[] matchedCols = new bool[levelData.cols];
         combos++;
 
         foreach (PieceController pc in pcs)
         {
-            didAgo[pc.CurrentY] = true;
+            matchedCols[pc.CurrentY] = true;
 
             if (destroyImmidately)
             {
@@ -1968,14 +1968,14 @@ public class GridController : MonoBehaviour
     {
         for (int y = 0; y < tiles.GetLength(1); y++)
         {
-            bool flag = false;
+            bool spawnPointFound = false;
             for (int x = tiles.GetLength(0) - 1; x >= 0; x--)
             {
-                if(!flag && tiles[x,y].IsSpawnPoint)
+                if(!spawnPointFound && tiles[x,y].IsSpawnPoint)
                 {
-                    flag = true;
+                    spawnPointFound = true;
                 }
-                else if(flag)
+                else if(spawnPointFound)
                 {
                     tiles[x, y].IsSpawnerUnder = true;
                 }
@@ -2651,25 +2651,25 @@ public class GridController : MonoBehaviour
     }
     private void GetGoals()
     {
-        LevelDataJson.Goal[] goalss = levelData.goals;
-        int obj = 0;
-        for (int i = 0; i < goalss.Length; i++)
+        LevelDataJson.Goal[] levelGoals = levelData.goals;
+        int count = 0;
+        for (int i = 0; i < levelGoals.Length; i++)
         {
-            if (goalss[i].goalIndex[0] < 3)
+            if (levelGoals[i].goalIndex[0] < 3)
             {
                 GameObject goalPrefab = Instantiate(goals.goalPrefab, Vector3.zero, Quaternion.identity, goals.goalsParent);
-                goalPrefab.name = "goal_" + obj;
+                goalPrefab.name = "goal_" + count;
                 goalPrefab.transform.SetParent(goals.goalsParent);
                 GoalData gd = goalPrefab.GetComponent<GoalData>();
-                gd.Index = goalss[i].goalValue;
-                gd.Type = goalss[i].goalIndex;
+                gd.Index = levelGoals[i].goalValue;
+                gd.Type = levelGoals[i].goalIndex;
                 if (gd.Type[1] == 1 && gd.Type[0] == 0) greenGoal = true;
                 goals.goalObjects.Add(gd);
                 goals.goalCompleted.Add(false);
-                obj++;
+                count++;
             }
         }
-        if(goalss.Length < 3)
+        if(levelGoals.Length < 3)
         {
             goals.goalsParent.localScale = new Vector3(0.8f, 0.8f, 1);
         }
@@ -2681,13 +2681,13 @@ public class GridController : MonoBehaviour
 
     private void GetPowers()
     {
-        SaveData.Power[] powerss = GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().GetPowersInLevel().ToArray();
+        SaveData.Power[] powersInLevel = GameObject.FindGameObjectWithTag("Data").GetComponent<SaveData>().GetPowersInLevel().ToArray();
         for (int i = 0; i < powers.childCount; i++)
         {
-            if (i < powerss.Length)
+            if (i < powersInLevel.Length)
             {
-                powers.GetChild(i).GetComponent<PowerInGame>().type = powerss[i].type;
-                powers.GetChild(i).GetComponent<PowerInGame>().index = powerss[i].index;
+                powers.GetChild(i).GetComponent<PowerInGame>().type = powersInLevel[i].type;
+                powers.GetChild(i).GetComponent<PowerInGame>().index = powersInLevel[i].index;
                 powers.GetChild(i).GetComponent<PowerInGame>().OnValidate();
             }
             else
@@ -3395,7 +3395,7 @@ public class GridController : MonoBehaviour
         }
     }
     [Serializable]
-    public struct EOGO
+    public struct Goals
     {
         public GameObject goalPrefab;
         public Transform goalsParent;

@@ -1703,11 +1703,11 @@ public class MatchController : MonoBehaviour
 
     int GetNumberFromBoard(int[,] board, int x, int y)
     {
-        bool fail1 = (x >= 0 && y >= 0);
-        bool fail2 = (x < board.GetLength(0) && y < board.GetLength(1));
-        bool fail3 = fail1 && fail2;
+        bool inLowerBounds = (x >= 0 && y >= 0);
+        bool inUpperBounds = (x < board.GetLength(0) && y < board.GetLength(1));
+        bool onBoard = inLowerBounds && inUpperBounds;
 
-        return fail3 ? board[x, y] : 0;
+        return onBoard ? board[x, y] : 0;
     }
 
     #endregion
