@@ -72,9 +72,9 @@ public class LevelPanel : Panel
                 GameObject tempGoal = Instantiate(goalPrefab, Vector3.zero, Quaternion.identity, goalsParent);
                 tempGoal.name = "goal_" + count;
                 tempGoal.transform.SetParent(goalsParent);
-                GoalData go = tempGoal.GetComponent<GoalData>();
-                go.Index = goalsData[i].goalValue;
-                go.Type = goalsData[i].goalIndex;
+                GoalData gd = tempGoal.GetComponent<GoalData>();
+                gd.Index = goalsData[i].goalValue;
+                gd.Type = goalsData[i].goalIndex;
                 count += 1;
             }
         }

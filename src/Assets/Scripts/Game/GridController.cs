@@ -54,7 +54,7 @@ public class GridController : MonoBehaviour
     [SerializeField]
     private PiecesCol[] piecesGrid;
     private LevelGrid levelGrid;
-    public int[] collectedJewels = new int[8];
+    public int[] collectedJewels = new int[(int)PieceController.Type.NumberOfTypes];
 
     public struct LevelGrid
     {
